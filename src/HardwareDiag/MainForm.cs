@@ -830,10 +830,10 @@ namespace HardwareDiag
                             long bootMs = 0;
                             try
                             {
-                                // Properties[4] = BootTime in ms for event 100
+                                // Properties[5] = BootTime in ms for event 100
                                 var props = ev.Properties;
-                                if (props != null && props.Count > 4)
-                                    bootMs = Convert.ToInt64(props[4].Value);
+                                if (props != null && props.Count > 5)
+                                    bootMs = Convert.ToInt64(props[5].Value);
                             }
                             catch { }
 

@@ -130,5 +130,58 @@ namespace HardwareDiag.Tests
         {
             return "<" + assocClass + " Antecedent=\"" + antecedent + "\" Dependent=\"" + dependent + "\" />";
         }
+
+        // ────────────────────────────────────────────────────────────────
+        // Sections 7–9 (Event Log, boot time, summary)
+        // ────────────────────────────────────────────────────────────────
+        private const string SYSTEM = "System";
+        private const string BOOT   = "Microsoft-Windows-Diagnostics-Performance/Operational";
+
+        private static string Event(string channel, string provider, int id, int level, double daysAgo, string data = "", string message = "")
+        {
+            return "<Event><System><Provider Name='" + provider + "' /><EventID>" + id + "</EventID><Level>" + level + "</Level>" +
+                   "<TimeCreated SystemTime='" + DateTime.UtcNow.AddDays(-daysAgo).ToString("o") + "' /><Channel>" + channel + "</Channel></System>" +
+                   "<EventData>" + data + "</EventData><RenderingInfo><Message>" + message + "</Message></RenderingInfo></Event>";
+        }
+
+        [Fact]
+        public void EventLog_Last7Days_NoiseAndNonGpuLeftOut_SummaryTotals()
+        {
+            string text = Run("", "",
+                Event(SYSTEM, "Microsoft-Windows-Kernel-Power", 41, 1, 1) +
+                Event(SYSTEM, "Microsoft-Windows-Kernel-Power", 6008, 2, 3) +
+                Event(SYSTEM, "Microsoft-Windows-Kernel-Power", 41, 1, 6) +
+                Event(SYSTEM, "Microsoft-Windows-Kernel-Power", 41, 1, 9) +
+                Event(SYSTEM, "NetBT", 15, 2, 1) +
+                Event(SYSTEM, "disk", 7, 2, 2) +
+                Event(SYSTEM, "nvlddmkm", 13, 2, 2));
+            Assert.Contains("✗  Kernel-Power (краш/внезапное отключение): найдено 3 событий!", text);
+            Assert.Contains("⚠  Ошибки дисков (ID 7/11/15/51): найдено 1 событий", text);
+            Assert.Contains("⚠  Ошибки GPU (nvlddmkm/dxgkrnl/...): найдено 1 событий", text);
+            Assert.Contains("✗  КРИТИЧЕСКИЕ ПРОБЛЕМЫ [1]:", text);
+            Assert.Contains("✗    1) EventLog: Kernel-Power (краш/внезапное отключение)", text);
+            Assert.Contains("Итого: 1 критических  |  2 предупреждений", text);
+        }
+
+        [Fact]
+        public void BootTime_FromEventData_FromMessage_OrUnavailable()
+        {
+            string text = Run("", "",
+                Event(BOOT, "Microsoft-Windows-Diagnostics-Performance", 100, 2, 1,
+                      "<Data>2</Data><Data>0</Data><Data>0</Data><Data>12</Data><Data>7</Data><Data>130000</Data><Data>60000</Data>") +
+                Event(BOOT, "Microsoft-Windows-Diagnostics-Performance", 100, 2, 2, "", "Windows has started up: Boot Duration : 45000ms") +
+                Event(BOOT, "Microsoft-Windows-Diagnostics-Performance", 100, 2, 3));
+            Assert.Contains(": 130.0 с — медленная!", text);
+            Assert.Contains("⚠    1) Медленная загрузка Windows", text);
+            Assert.Contains(": 45.0 с", text);
+            Assert.Contains(": данные Boot Duration недоступны", text);
+        }
+
+        [Fact]
+        public void Summary_NothingWrong_Clean()
+        {
+            string text = Run("<Win32_VideoController Name='A' ConfigManagerErrorCode='0' />");
+            Assert.Contains("✓  Критических проблем и предупреждений не обнаружено.", text);
+        }
     }
 }
